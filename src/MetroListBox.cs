@@ -277,7 +277,7 @@ namespace WPFExplorer
                         int y = rX % itemsPerCol;
                         
                         //max row count for this group
-                        int maxRows = (int)Math.Ceiling((double)(lastGroup.itemsCount - 1) / itemsPerCol);
+                        int maxRows = (int)Math.Ceiling((double)lastGroup.itemsCount / itemsPerCol);
 
                         //process movement
                         if (direction == Direction.Right)
@@ -288,7 +288,7 @@ namespace WPFExplorer
 
                                 lastGroup = nextGroup;
                                 x = 0;
-                                maxRows = (int)Math.Ceiling((double)(lastGroup.itemsCount - 1) / itemsPerCol);
+                                maxRows = (int)Math.Ceiling((double)lastGroup.itemsCount / itemsPerCol);
                                 // If the next group has a single column, the row is clamped so it
                                 // does not point past the last item of that group.
                                 if (maxRows == 1) y = Math.Min(y, (lastGroup.itemsCount-1) % itemsPerCol);
@@ -302,7 +302,7 @@ namespace WPFExplorer
                                 if (topGroup == null) return;
 
                                 lastGroup = topGroup;
-                                maxRows = (int)Math.Ceiling((double)(lastGroup.itemsCount - 1) / itemsPerCol);
+                                maxRows = (int)Math.Ceiling((double)lastGroup.itemsCount / itemsPerCol);
                                 x = maxRows - 1;
                                 y = Math.Min(y, (lastGroup.itemsCount - 1) % itemsPerCol);
                             }

@@ -217,6 +217,7 @@ namespace WPFExplorer
             spSetupOptions.Visibility = Visibility.Visible;
             Storyboard sb = spSetupOptions.Resources["sbSetupOptions"] as Storyboard;
             sb.Begin();
+            check();
         }
 
         private void btnInstall_Click(object sender, RoutedEventArgs e)
@@ -282,7 +283,7 @@ namespace WPFExplorer
             
 
             string localAppData = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
-            string localAppDataPath = localAppData + "\\product-site.example";
+            string localAppDataPath = localAppData + "\\app-vendor.example";
 
             if(cbPinToTaskbar.IsChecked == true)
             {

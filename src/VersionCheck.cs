@@ -140,6 +140,7 @@ namespace WPFExplorer
                             if (s == "BLOCK") w.Close();
                         };
                         MetroMessageBox mm = new MetroMessageBox((MainWindow)w);
+                        mm.show("Update available", updateText, okAction, closeAction);
                     }));
 
                 }
