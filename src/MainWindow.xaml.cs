@@ -237,12 +237,7 @@ namespace WPFExplorer
             showDialog(dialog);
             Thread t = new Thread(() =>
             {
-                long size = 0;
-                try
-                {
-                    foreach (FileInfo f in new DirectoryInfo(folder.fullname).EnumerateFiles("*", System.IO.SearchOption.AllDirectories)) size += f.Length;
-                }
-                catch (Exception) { }
+                long size = folderSize(new DirectoryInfo(folder.fullname));
                 Dispatcher.Invoke(new Action(() =>
                 {
                     dialog.tbSize.Text = FSNavigator.getSizeText(size);
@@ -251,6 +246,19 @@ namespace WPFExplorer
             });
             t.IsBackground = true;
             t.Start();
+        }
+
+        // Adds up the files that can be read; folders that cannot are left out.
+        static long folderSize(DirectoryInfo d)
+        {
+            long size = 0;
+            try
+            {
+                foreach (FileInfo f in d.EnumerateFiles()) size += f.Length;
+                foreach (DirectoryInfo sub in d.EnumerateDirectories()) size += folderSize(sub);
+            }
+            catch (Exception) { }
+            return size;
         }
 
         // Keys work only while nothing is shown over the list.
