@@ -51,7 +51,8 @@ namespace WPFExplorer
         }
 
         /// <summary>
-        /// Applies the saved opacities, wallpaper and background colour.
+        /// Applies the saved opacities, wallpaper and background colour; every wallpaper branch ends
+        /// in SetWallpaper, which applies the colours.
         /// </summary>
         public void LoadSettings()
         {
@@ -75,7 +76,6 @@ namespace WPFExplorer
                 drift.RepeatBehavior = RepeatBehavior.Forever;
             }
             wallpaperTranslate.BeginAnimation(TranslateTransform.XProperty, drift);
-            ApplyColors();
         }
 
         // The first picture in the wallpaper folder beside the program, other than the picture of

@@ -27,13 +27,14 @@ namespace WPFExplorer.CustomPanels
         public List<Group> groups = new List<Group>();
         public int itemsPerColumn = 1;
         List<Rect> rects = new List<Rect>();
+        // Tells the tile size of the current folder style.
+        static readonly FileViewModel tileSize = new FileViewModel();
 
         protected override Size MeasureOverride(Size availableSize)
         {
-            // A view model tells the tile size of the current folder style; 4 px keep tiles apart.
-            FileViewModel size = new FileViewModel();
-            itemWidth = size.vWidth + 4;
-            itemHeight = size.vHeight + 4;
+            // 4 px keep tiles apart.
+            itemWidth = tileSize.vWidth + 4;
+            itemHeight = tileSize.vHeight + 4;
             itemsPerColumn = Math.Max(1, (int)((availableSize.Height - headerHeight) / itemHeight));
 
             UIElementCollection children = InternalChildren;
