@@ -66,7 +66,7 @@ namespace WPFExplorer
 
         public static void checkProcesses()
         {
-            System.Diagnostics.Process[] pc = System.Diagnostics.Process.GetProcessesByName("Immersive Explorer");
+            System.Diagnostics.Process[] pc = System.Diagnostics.Process.GetProcessesByName("ImmersiveExplorer");
             String AppFolder = System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData);
             String appPath = AppFolder + @"\app-vendor.example\ImmersiveExplorer.exe";
             bool killed = false;

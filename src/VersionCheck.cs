@@ -113,7 +113,7 @@ namespace WPFExplorer
                         s = sr.ReadToEnd().Trim();
 
                         // This is read back by the '/' split above.
-                        String dt = DateTime.Now.ToString("yyyy/MM/dd");
+                        String dt = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
                         MainWindow.settingsStorage.entries["LastUpdateCheck"] = dt;
                         nbStartSinceLastCheck = 0;
                     }
