@@ -150,6 +150,7 @@ namespace WPFExplorer
         {
             mainContainer.Children.Remove(overlay);
             overlay = null;
+            lbFiles.Focus();
         }
 
         // A dialog sits on a white band over the dimmed window.
@@ -163,6 +164,12 @@ namespace WPFExplorer
             band.Padding = new Thickness(20);
             band.Child = dialog;
             layer.Children.Add(band);
+            // The keyboard moves into the dialog (and Tab stays there), so keys don't reach the list.
+            KeyboardNavigation.SetTabNavigation(dialog, KeyboardNavigationMode.Cycle);
+            dialog.Loaded += (sender, e) =>
+            {
+                if (!dialog.IsKeyboardFocusWithin) dialog.MoveFocus(new TraversalRequest(FocusNavigationDirection.First));
+            };
             show(layer);
         }
 
@@ -188,6 +195,7 @@ namespace WPFExplorer
             else if (file != null)
             {
                 LaunchDialog dialog = new LaunchDialog(file.ext.ToLower() == ".exe");
+                dialog.tbTitle.Text = file.FName;
                 dialog.Open += () => openFile(file);
                 dialog.OpenWith += () => Utils.OpenWith(file);
                 dialog.Close += closeOverlay;

@@ -61,7 +61,7 @@ namespace WPFExplorer
         /// must be added here or it is neither installed nor removed. checkFiles also ends the
         /// process if any of these is absent beside the running assembly.
         /// </summary>
-        static String[] RequiredFiles = { "ImmersiveExplorer.exe", "Microsoft.WindowsAPICodePack.dll", "Microsoft.WindowsAPICodePack.Shell.dll", "NativeOp.dll", "TaskbarHelper.dll", "icons.dll", "en.lang",
+        static String[] RequiredFiles = { "ImmersiveExplorer.exe", "Microsoft.WindowsAPICodePack.dll", "Microsoft.WindowsAPICodePack.Shell.dll", "NativeOp.dll", "TaskbarHelper.dll", "TagLibSharp.dll", "icons.dll", "en.lang",
                                             "ImrsvExBackground.exe", "ImmersiveExplorerSettings.conf", "Immersive Explorer optimizer.exe"};
 
         public static void checkProcesses()

@@ -35,8 +35,8 @@ namespace WPFExplorer
                     else
                     {
                         // which one is the biggest
-                        int nx = cx - 48;
-                        int ny = cy - 48;
+                        long nx = cx - 48;
+                        long ny = cy - 48;
                         // Consumes the rest of each digit run. px and py stop on the last digit,
                         // and the for loop's increment then moves past it.
                         while (px + 1 < x.Length)

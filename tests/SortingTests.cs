@@ -10,6 +10,7 @@ namespace WPFExplorer.Tests
             Assert.True(Sorting.compareText("file2", "file10") < 0);
             Assert.True(Sorting.compareText("file10", "file9") > 0);
             Assert.True(Sorting.compareText("a10b", "a10c") < 0);
+            Assert.True(Sorting.compareText("IMG20231231235959.jpg", "IMG20240101000000.jpg") < 0);
         }
 
         [Fact]

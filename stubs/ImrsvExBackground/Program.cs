@@ -1,7 +1,7 @@
 // Stand-in for ImrsvExBackground.exe, the helper program that BgProcess starts (see README,
 // "Stand-ins"). It speaks BgProcess's pipe protocol: the handshake line is answered with one line,
 // then each path line is answered with a length line and that many bytes of a PNG of the file's
-// associated icon (0 when there is none). BgProcess reads the length through a StreamReader and
+// associated icon (Windows' default application icon when it can't be read). BgProcess reads the length through a StreamReader and
 // the bytes straight from the pipe, so each write drains before the next one starts.
 using System;
 using System.Drawing;
@@ -43,19 +43,22 @@ namespace ImrsvExBackground
 
         static byte[] getIconPng(string path)
         {
+            Icon icon;
             try
             {
-                using (Icon icon = Icon.ExtractAssociatedIcon(path))
-                using (Bitmap bitmap = icon.ToBitmap())
-                using (MemoryStream ms = new MemoryStream())
-                {
-                    bitmap.Save(ms, ImageFormat.Png);
-                    return ms.ToArray();
-                }
+                icon = Icon.ExtractAssociatedIcon(path);
             }
             catch (Exception)
             {
-                return new byte[0];
+                icon = null;
+            }
+            // BgProcess decodes every reply as an image, so an unreadable icon gets the default one.
+            if (icon == null) icon = SystemIcons.Application;
+            using (Bitmap bitmap = icon.ToBitmap())
+            using (MemoryStream ms = new MemoryStream())
+            {
+                bitmap.Save(ms, ImageFormat.Png);
+                return ms.ToArray();
             }
         }
     }

@@ -1,6 +1,6 @@
 // Stand-in for the Windows API Code Pack property system (see README, "Stand-ins"): the type text
-// comes from the extension, image dimensions from the image header, and every other property
-// reads as null.
+// comes from the extension, image dimensions from the image header, the title from the file's tags
+// (TagLibSharp), and every other property reads as null.
 using System;
 using System.IO;
 using DrawingImage = System.Drawing.Image;
@@ -103,6 +103,21 @@ namespace Microsoft.WindowsAPICodePack.Shell.PropertySystem
                     using (DrawingImage image = DrawingImage.FromStream(stream, false, false))
                     {
                         return image.Width + " x " + image.Height;
+                    }
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            }
+            if (name == System.Title.PropertyKey.CanonicalName)
+            {
+                // Null where the file has no title or TagLib can't read it.
+                try
+                {
+                    using (TagLib.File file = TagLib.File.Create(path))
+                    {
+                        return file.Tag.Title;
                     }
                 }
                 catch (Exception)
