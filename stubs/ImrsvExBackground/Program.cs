@@ -1,8 +1,9 @@
 // Stand-in for ImrsvExBackground.exe, the helper program that BgProcess starts (see README,
 // "Stand-ins"). It speaks BgProcess's pipe protocol: the handshake line is answered with one line,
 // then each path line is answered with a length line and that many bytes of a PNG of the file's
-// associated icon (Windows' default application icon when it can't be read). BgProcess reads the length through a StreamReader and
-// the bytes straight from the pipe, so each write drains before the next one starts.
+// associated icon (Windows' default application icon when it can't be read). BgProcess reads the
+// length through a StreamReader and the bytes straight from the pipe, so each write drains before
+// the next one starts.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -43,17 +44,22 @@ namespace ImrsvExBackground
 
         static byte[] getIconPng(string path)
         {
-            Icon icon;
             try
             {
-                icon = Icon.ExtractAssociatedIcon(path);
+                using (Icon icon = Icon.ExtractAssociatedIcon(path))
+                {
+                    return toPng(icon);
+                }
             }
             catch (Exception)
             {
-                icon = null;
+                // BgProcess decodes every reply as an image, so an unreadable icon gets the default one.
+                return toPng(SystemIcons.Application);
             }
-            // BgProcess decodes every reply as an image, so an unreadable icon gets the default one.
-            if (icon == null) icon = SystemIcons.Application;
+        }
+
+        static byte[] toPng(Icon icon)
+        {
             using (Bitmap bitmap = icon.ToBitmap())
             using (MemoryStream ms = new MemoryStream())
             {
