@@ -79,7 +79,11 @@ namespace WPFExplorer
                     if (info == null) break;
                     info = info.Trim();
                     if (info == "NOT FOUND")
+                    {
+                        stream.Close();
+                        resp.Close();
                         return;
+                    }
                     int index = info.IndexOf("=");
                     if (index == -1)
                     {
@@ -125,11 +129,13 @@ namespace WPFExplorer
 
         public static void downloadLanguage(string lang, Window window)
         {
+            System.Net.WebResponse resp = null;
+            System.IO.FileStream fs = null;
             try
             {
                 string url = "http://www.app-vendor.example/download/immersive_explorer/?lang=" + lang;
                 System.Net.HttpWebRequest req = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(url);
-                System.Net.WebResponse resp = req.GetResponse();
+                resp = req.GetResponse();
                 System.IO.Stream stream = resp.GetResponseStream();
 
                 string path = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
@@ -138,7 +144,7 @@ namespace WPFExplorer
                 if (!string.Equals(System.IO.Path.GetDirectoryName(filePath), System.IO.Path.GetFullPath(path), StringComparison.OrdinalIgnoreCase))
                     throw new ArgumentException("Invalid language pack file name.", "lang");
 
-                System.IO.FileStream fs = System.IO.File.Create(filePath);
+                fs = System.IO.File.Create(filePath);
 
 
                 int totalBytes = 0;
@@ -160,6 +166,8 @@ namespace WPFExplorer
                         break;
                     }
                 }
+                // A connection closed early is an error, not a finished download.
+                if (totalBytes < resp.ContentLength) throw new System.IO.IOException("Incomplete language pack.");
 
                 fs.Close();
                 stream.Close();
@@ -171,6 +179,8 @@ namespace WPFExplorer
             }
             catch (Exception e)
             {
+                if (fs != null) fs.Close();
+                if (resp != null) resp.Close();
                 MetroMessageBox mmb = new MetroMessageBox((MainWindow)window);
                 mmb.show("Download error", "Unable to download " + lang, null);
             }

@@ -47,10 +47,12 @@ namespace WPFExplorer
 
         public void Load()
         {
+            // Set before the file is opened, so a file that can't be read leaves an empty list,
+            // not null.
+            entries = new Dictionary<string, string>();
             try
             {
-                FileStream file = File.Open(path, FileMode.OpenOrCreate, FileAccess.ReadWrite); ;
-                entries = new Dictionary<string, string>();
+                FileStream file = File.Open(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read); ;
                 StreamReader reader = new StreamReader(file);
                 while (true)
                 {
@@ -63,7 +65,8 @@ namespace WPFExplorer
                     }
                     string attribute = content.Substring(0, index);
                     string value = content.Substring(index + 1);
-                    entries.Add(attribute, value);
+                    // A repeated key keeps its last value.
+                    entries[attribute] = value;
                 }
                 reader.Close();
                 file.Close();

@@ -139,6 +139,8 @@ namespace WPFExplorer
                         System.Net.WebResponse resp = req.GetResponse();
                         System.IO.StreamReader stream = new System.IO.StreamReader(resp.GetResponseStream());
                         result = stream.ReadToEnd().Trim();
+                        stream.Close();
+                        resp.Close();
                     }
                     catch (Exception e)
                     {
@@ -206,6 +208,7 @@ namespace WPFExplorer
 
         private void btnAgree_Click(object sender, RoutedEventArgs e)
         {
+            btnAgree.IsEnabled = false;
             Storyboard sb = spAgreement.Resources["sbAgreementOut"] as Storyboard;
             sb.Completed += new EventHandler(sb2_Completed);
             sb.Begin();
@@ -246,6 +249,8 @@ namespace WPFExplorer
                 Process.Start(pi);
                 return;
             }
+            // No second choice while the options fade out, so the chosen step runs once.
+            gdSetupOptions.IsEnabled = false;
             Storyboard sb = spSetupOptions.Resources["sbSetupOptionsOut"] as Storyboard;
             sb.Completed += new EventHandler(delegate(object s, EventArgs ea)
             {

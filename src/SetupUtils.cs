@@ -74,7 +74,7 @@ namespace WPFExplorer
             {
                 // Only processes whose executable is the installed copy match. A process with the
                 // same name started from another folder is left alone.
-                if (p.MainModule.FileName == appPath)
+                if (string.Equals(p.MainModule.FileName, appPath, StringComparison.OrdinalIgnoreCase))
                 {
                     // Once the user has pressed OK, killed skips the prompt, so every further
                     // matching instance is closed without asking again.
@@ -95,7 +95,7 @@ namespace WPFExplorer
             appPath = AppFolder + @"\app-vendor.example\Immersive Explorer Optimizer.exe";
             foreach (System.Diagnostics.Process p in pc)
             {
-                if (p.MainModule.FileName == appPath)
+                if (string.Equals(p.MainModule.FileName, appPath, StringComparison.OrdinalIgnoreCase))
                 {
                     MessageBox.Show("Please close \"Immersive Explorer optimizer.exe\" and try again.", "", MessageBoxButton.OK, MessageBoxImage.Warning);
                     System.Diagnostics.Process.GetCurrentProcess().Kill();
@@ -149,19 +149,24 @@ namespace WPFExplorer
         static void FileCopy(String source, String dest)
         {
             FileStream sourceStream = File.Open(source, FileMode.Open, FileAccess.Read, FileShare.Read);
-            byte[] buf = new byte[1024];
-            if (File.Exists(dest)) File.Delete(dest);
-            FileStream destStream = File.Create(dest);
-            while (true)
+            FileStream destStream = null;
+            try
             {
-                int l = sourceStream.Read(buf, 0, buf.Length);
-                if (l == 0) break;
-                destStream.Write(buf, 0, l);
+                byte[] buf = new byte[1024];
+                if (File.Exists(dest)) File.Delete(dest);
+                destStream = File.Create(dest);
+                while (true)
+                {
+                    int l = sourceStream.Read(buf, 0, buf.Length);
+                    if (l == 0) break;
+                    destStream.Write(buf, 0, l);
+                }
             }
-            sourceStream.Close();
-            destStream.Close();
-            sourceStream.Dispose();
-            destStream.Dispose();
+            finally
+            {
+                sourceStream.Close();
+                if (destStream != null) destStream.Close();
+            }
             try
             {
                 System.IO.File.SetLastWriteTimeUtc(dest, System.IO.File.GetLastWriteTimeUtc(source));

@@ -142,12 +142,17 @@ namespace WPFExplorer
                         System.IO.MemoryStream tmpStream = new System.IO.MemoryStream(262144);
                         int written = 0, fromTempStream = 0;
                         byte[] rawdata = new byte[4096];
-                        while (written < r2.ContentLength)
+                        // Without a content length the picture is read to the end of the stream.
+                        while (written < r2.ContentLength || r2.ContentLength < 0)
                         {
                             fromTempStream = r2stream.Read(rawdata, 0, rawdata.Length);
+                            if (fromTempStream == 0) break;
                             tmpStream.Write(rawdata, 0, fromTempStream);
                             written += fromTempStream;
                         }
+                        // An empty or cut-off picture is not saved, so the old one stays and the
+                        // next call tries again.
+                        if (written == 0 || written < r2.ContentLength) throw new IOException("Incomplete picture.");
                         r2stream.Close();
                         r2stream.Dispose();
                         FileStream outp = File.Create(wallFile);

@@ -111,6 +111,8 @@ namespace WPFExplorer
                         WebResponse r = req.GetResponse();
                         System.IO.StreamReader sr = new System.IO.StreamReader(r.GetResponseStream());
                         s = sr.ReadToEnd().Trim();
+                        sr.Close();
+                        r.Close();
 
                         // This is read back by the '/' split above.
                         String dt = DateTime.Now.ToString("yyyy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);

@@ -7,9 +7,10 @@ namespace WPFExplorer.Tests
     public class SettingsStorageTests
     {
         // SettingsStorage keeps its file beside the program's exe.
+        static string path = Path.Combine(Path.GetDirectoryName(typeof(SettingsStorage).Assembly.Location), "ImmersiveExplorerSettings.conf");
+
         static SettingsStorage load(string content)
         {
-            string path = Path.Combine(Path.GetDirectoryName(typeof(SettingsStorage).Assembly.Location), "ImmersiveExplorerSettings.conf");
             File.WriteAllText(path, content);
             SettingsStorage s = new SettingsStorage();
             s.Load();
@@ -19,10 +20,28 @@ namespace WPFExplorer.Tests
         [Fact]
         public void loadReadsKeyValueLines()
         {
-            SettingsStorage s = load("InstallMode=AppData\r\nnot a setting\r\nBingPictureRegion=en=WW\r\n");
+            SettingsStorage s = load("InstallMode=AppData\r\nnot a setting\r\nInstallMode=RunDirectly\r\nBingPictureRegion=en=WW\r\n");
             Assert.Equal(2, s.entries.Count);
-            Assert.Equal("AppData", s.entries["InstallMode"]);
+            Assert.Equal("RunDirectly", s.entries["InstallMode"]);
             Assert.Equal("en=WW", s.entries["BingPictureRegion"]);
+        }
+
+        [Fact]
+        public void loadNeedsOnlyReadAccessAndStartsEmptyWhenTheFileCannotBeOpened()
+        {
+            File.WriteAllText(path, "InstallMode=AppData\r\n");
+            SettingsStorage s = new SettingsStorage();
+            // Another program reading the file lets others read it, not write it.
+            using (new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                s.Load();
+            }
+            Assert.Equal("AppData", s.entries["InstallMode"]);
+            using (new FileStream(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                s.Load();
+            }
+            Assert.Empty(s.entries);
         }
 
         [Fact]
