@@ -28,14 +28,18 @@ namespace WPFExplorer
         }
 
         /// <summary>
-        /// A folder that is still queued is not added twice. Set wakes the loader thread.
+        /// A folder that is still queued is not added twice. Set wakes the loader thread. The list
+        /// is only touched under its lock, since the UI thread adds while the loader removes.
         /// </summary>
         public static void AddFolder(FolderViewModel f)
         {
-            if (!list.Contains(f))
+            lock (list)
             {
-                list.Add(f);
-                wait.Set();
+                if (!list.Contains(f))
+                {
+                    list.Add(f);
+                    wait.Set();
+                }
             }
         }
 
@@ -53,11 +57,15 @@ namespace WPFExplorer
                         Thread.Sleep(10);
                     }
 
-                    FolderViewModel cfolder = list[i];
+                    FolderViewModel cfolder;
                     // The item is removed before processing and i is decremented, so index 0 is
                     // always taken next. Count is re-read, so folders added meanwhile are handled
                     // in the same pass.
-                    list.Remove(cfolder);
+                    lock (list)
+                    {
+                        cfolder = list[i];
+                        list.Remove(cfolder);
+                    }
                     i--;
                     // This records which folder was scanned. If the view model points at another
                     // folder by the time results arrive, they are dropped.
@@ -150,6 +158,7 @@ namespace WPFExplorer
                             nbJpg = 0;
                             foreach (FileInfo f in files2)
                             {
+                                if (FSNavigator.isHiddenFile(f)) continue;
                                 if (f.Extension.ToLower() == ".jpg" || FSFile.extIsVideo(f.Extension))
                                 {
                                     if (nbJpg == nb1 || nbJpg == nb2 || nbJpg == nb3)
@@ -182,13 +191,13 @@ namespace WPFExplorer
                         }
                     }), System.Windows.Threading.DispatcherPriority.ApplicationIdle);
                 }
-                // The thread waits only after the queue has been drained. Reset followed by
-                // WaitOne blocks until the next AddFolder.
-                if (list.Count == 0)
+                // The thread waits only after the queue has been drained. The check and Reset
+                // share AddFolder's lock, so a folder added in between still wakes WaitOne.
+                lock (list)
                 {
-                    wait.Reset();
-                    wait.WaitOne();
+                    if (list.Count == 0) wait.Reset();
                 }
+                wait.WaitOne();
             }
         }
     }

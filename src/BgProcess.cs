@@ -101,6 +101,7 @@ namespace WPFExplorer
                 sr.Dispose();
                 p.Close();
                 p.Dispose();
+                p = null;
             }
             catch (Exception)
             {
@@ -125,8 +126,8 @@ namespace WPFExplorer
                 
             }
 
-            // Once the helper has exited, no thumbnails are served, even cached ones.
-            if (instance.p.HasExited)
+            // Once the helper has exited or been stopped, no thumbnails are served, even cached ones.
+            if (instance.p == null || instance.p.HasExited)
                 return null;
             ImageSource ims=null;
             if (instance.iconCache.ContainsKey(path))
@@ -158,8 +159,12 @@ namespace WPFExplorer
                 sw.WriteLine(path);
                 serverOut.WaitForPipeDrain();
                 
-                // Each reply is a length line followed by that many raw image bytes.
-                int len = int.Parse(sr.ReadLine());
+                // Each reply is a length line followed by that many raw image bytes. The line is
+                // read a byte at a time from the pipe, so no image bytes end up in a reader's buffer.
+                string lenLine = "";
+                int c;
+                while ((c = serverIn.ReadByte()) != -1 && c != '\n') lenLine += (char)c;
+                int len = int.Parse(lenLine);
                 byte[] imageByteData = new byte[len];
                 int nc = 0;
                 // A pipe read can return fewer bytes than asked, so loop until len bytes arrive or
@@ -190,7 +195,7 @@ namespace WPFExplorer
             catch (Exception)
             {
                 // Any pipe or decode failure shuts the helper down; later requests then return
-                // null once the process has exited.
+                // null.
                 Stop();
             }
             

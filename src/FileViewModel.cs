@@ -87,9 +87,10 @@ namespace WPFExplorer
                 }
                 else
                 {
-                    ShellObject shellObject = ShellObject.FromParsingName(_fsfile.fullname);
-                    s = (string)shellObject.Properties.GetProperty(shellObject.Properties.System.ItemTypeText.PropertyKey).ValueAsObject;
-                    shellObject.Dispose();
+                    using (ShellObject shellObject = ShellObject.FromParsingName(_fsfile.fullname))
+                    {
+                        s = (string)shellObject.Properties.GetProperty(shellObject.Properties.System.ItemTypeText.PropertyKey).ValueAsObject;
+                    }
                     // Add rather than assignment, so a key already present would throw; the catch
                     // turns that into the "File" fallback.
                     typeDescriptions.Add(ext, s);
@@ -106,8 +107,8 @@ namespace WPFExplorer
         public FSFile FsFile
         {
             get { return _fsfile; }
-            // Steps run in a set order: the images are cleared first, so later checks see no stale
-            // thumbnail or icon from the previous file this tile held.
+            // Steps run in a set order: the images and texts are cleared first, so later checks
+            // see no stale thumbnail, icon or text from the previous file this tile held.
             set
             {
                 _fsfile = value;
@@ -116,6 +117,8 @@ namespace WPFExplorer
 
                 backgroundImage = null;
                 icon = null;
+                Description = null;
+                SizeDescription = null;
 
                 // The type text is the default description; the branches below may replace it with
                 // the music title or with null.
@@ -125,11 +128,12 @@ namespace WPFExplorer
                 {
                     try
                     {
-                        ShellObject shellObject = ShellObject.FromParsingName(_fsfile.fullname);
-                        // If the file has no title the result can be null, and that null becomes
-                        // the description.
-                        desc = (string)shellObject.Properties.GetProperty(shellObject.Properties.System.Title.PropertyKey).ValueAsObject;
-                        shellObject.Dispose();
+                        using (ShellObject shellObject = ShellObject.FromParsingName(_fsfile.fullname))
+                        {
+                            // If the file has no title the result can be null, and that null
+                            // becomes the description.
+                            desc = (string)shellObject.Properties.GetProperty(shellObject.Properties.System.Title.PropertyKey).ValueAsObject;
+                        }
                     }
                     catch (Exception) { }
                 }
@@ -156,7 +160,7 @@ namespace WPFExplorer
                 ImgSize = new Size(0, 0);
 
                 // With a date sort the tile shows the chosen date; under any other sort it shows
-                // the size, except shortcuts, which keep their earlier size text.
+                // the size, except shortcuts, which show none.
                 if (MainWindow.instance.currentSort == SortType.DateModified)
                     SizeDescription = FsFile.DateModified.ToShortDateString() + " " + FsFile.DateModified.ToLongTimeString();
                 else if (MainWindow.instance.currentSort == SortType.DateCreated)
@@ -176,8 +180,7 @@ namespace WPFExplorer
                 // a cached one gets no fade.
                 AnimDuration = _animDuration;
 
-                // Programs and shortcuts keep a description already set (the icon loader may have
-                // put one there) and only take the type text when none is present.
+                // Programs and shortcuts only take the type text when no description is present.
                 if (_fsfile.ext.ToLower() == ".exe" || _fsfile.ext.ToLower() == ".lnk")
                 {
                     if (Description == null) Description = desc;                    

@@ -247,10 +247,12 @@ namespace WPFExplorer
                         if (!FSFile.extIsVideo(Path.GetExtension(path)))
                         {
                             //try an alternate way first, very slow :/
+                            FileStream stream = null;
+                            System.Drawing.Image image = null;
                             try
                             {
-                                FileStream stream = File.OpenRead(path);
-                                System.Drawing.Image image = System.Drawing.Image.FromStream(stream, false, false);
+                                stream = File.OpenRead(path);
+                                image = System.Drawing.Image.FromStream(stream, false, false);
                                 //get thumbnail bitmap
                                 foreach (System.Drawing.Imaging.PropertyItem prop in image.PropertyItems)
                                 {
@@ -294,7 +296,13 @@ namespace WPFExplorer
                                     //store resolution in the cache
                                     retr.resolution = new Size(rwidth, rheight);
                                 }
-                            } catch (Exception) { }
+                            }
+                            catch (Exception)
+                            {
+                                // The file is released even when it can't be decoded.
+                                if (image != null) image.Dispose();
+                                if (stream != null) stream.Close();
+                            }
                         }
 
                         // Fallback when no embedded thumbnail was found: first the shell
@@ -348,15 +356,15 @@ namespace WPFExplorer
                         //store resolution in the cache
                         if (retr.resolution.Width==0)
                         {
-                            //get width height
-                            ShellObject ss = ShellObject.FromParsingName(path);
-                            String strRes = ss.Properties.GetProperty<String>(ss.Properties.System.Image.Dimensions.PropertyKey).Value.Trim(new char[] { '\u202A', '\u202C' });
-                            int tr = strRes.IndexOf('x');
-                            int rwidth = int.Parse(strRes.Substring(0, tr - 1));
-                            int rheight = int.Parse(strRes.Substring(tr + 2));
-                            retr.resolution = new Size(rwidth, rheight);
-                            //dispose
-                            ss.Dispose();
+                            //get width height, disposing ss even when the property can't be read
+                            using (ShellObject ss = ShellObject.FromParsingName(path))
+                            {
+                                String strRes = ss.Properties.GetProperty<String>(ss.Properties.System.Image.Dimensions.PropertyKey).Value.Trim(new char[] { '\u202A', '\u202C' });
+                                int tr = strRes.IndexOf('x');
+                                int rwidth = int.Parse(strRes.Substring(0, tr - 1));
+                                int rheight = int.Parse(strRes.Substring(tr + 2));
+                                retr.resolution = new Size(rwidth, rheight);
+                            }
                         }
                     }
                 }
@@ -375,17 +383,17 @@ namespace WPFExplorer
                             int rheight = (int)retr.resolution.Height;
                             if (rwidth == 0)
                             {
-                                //get width height
-                                ShellObject ss = ShellObject.FromParsingName(path);
-                                String strRes = ss.Properties.GetProperty<String>(ss.Properties.System.Image.Dimensions.PropertyKey).Value.Trim(new char[] { '\u202A', '\u202C' });
-                                int tr = strRes.IndexOf('x');
-                                rwidth = int.Parse(strRes.Substring(0, tr - 1));
-                                rheight = int.Parse(strRes.Substring(tr + 2));
+                                //get width height, disposing ss even when the property can't be read
+                                using (ShellObject ss = ShellObject.FromParsingName(path))
+                                {
+                                    String strRes = ss.Properties.GetProperty<String>(ss.Properties.System.Image.Dimensions.PropertyKey).Value.Trim(new char[] { '\u202A', '\u202C' });
+                                    int tr = strRes.IndexOf('x');
+                                    rwidth = int.Parse(strRes.Substring(0, tr - 1));
+                                    rheight = int.Parse(strRes.Substring(tr + 2));
 
-                                //store in the cache
-                                retr.resolution = new Size(rwidth, rheight);
-                                //dispose
-                                ss.Dispose();
+                                    //store in the cache
+                                    retr.resolution = new Size(rwidth, rheight);
+                                }
                             }
 
                             // Wide images decode at most 4096 pixels wide, and the stored
@@ -396,10 +404,12 @@ namespace WPFExplorer
                                 saveResolution = false;
                             }
                             // Tall images get a decode width that scales the height down to about
-                            // 4096. For example, 3000x6000 gives ceil(0.5*4096) = 2048.
+                            // 4096. For example, 3000x6000 gives ceil(0.5*4096) = 2048. They too keep
+                            // the true size.
                             if (rheight > 4096 && rheight > rwidth)
                             {
                                 maxdim = (int)Math.Ceiling((double)rwidth / (double)rheight * (double)4096);
+                                saveResolution = false;
                             }
 
 
@@ -412,9 +422,9 @@ namespace WPFExplorer
 
                         //store resolution in the cache
                         retr.fullsize = returnValue;
-                        // The resolution is taken from the decoded bitmap in WPF units, which are
-                        // pixels only at 96 DPI.
-                        if (saveResolution) retr.resolution = new Size(returnValue.Width, returnValue.Height);
+                        // The resolution is taken from the decoded bitmap in pixels, like the other
+                        // paths, whatever its DPI.
+                        if (saveResolution) retr.resolution = new Size(returnValue.PixelWidth, returnValue.PixelHeight);
                     }
                 }
 

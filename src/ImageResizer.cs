@@ -33,24 +33,31 @@ namespace WPFExplorer
             if (image.Width > image.Height)
             {
                 newwidth = image.Width > maxedge ? maxedge : image.Width;
-                // The shorter edge is truncated. For example, 4000x3000 gives 1024x768, and 3000x1
-                // gives a height of 0, which Bitmap rejects.
-                newheight = (int)((double)image.Height / (double)image.Width * newwidth);
+                // The shorter edge is truncated, but kept at least 1 pixel, which Bitmap needs. For
+                // example, 4000x3000 gives 1024x768, and 3000x1 gives 1024x1.
+                newheight = Math.Max(1, (int)((double)image.Height / (double)image.Width * newwidth));
             }
             else
             {
                 newheight = image.Height > maxedge ? maxedge : image.Height;
-                newwidth = (int)((double)image.Width / (double)image.Height * newheight);
+                newwidth = Math.Max(1, (int)((double)image.Width / (double)image.Height * newheight));
             }
 
             //crazy stuff http://stackoverflow.com/questions/87753/resizing-an-image-without-losing-any-quality
-            System.Drawing.Bitmap newImage = new System.Drawing.Bitmap(newwidth, newheight); ;
-            using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(newImage))
+            System.Drawing.Bitmap newImage = null;
+            try
             {
-                graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
-                graphics.DrawImage(image, 0, 0, newwidth, newheight);
-                // The source is disposed once drawn, which releases the lock FromFile holds on the
-                // file, so saveTo may equal filename.
+                newImage = new System.Drawing.Bitmap(newwidth, newheight); ;
+                using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(newImage))
+                {
+                    graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
+                    graphics.DrawImage(image, 0, 0, newwidth, newheight);
+                }
+            }
+            finally
+            {
+                // The source is disposed once drawn, or when drawing fails, which releases the lock
+                // FromFile holds on the file, so saveTo may equal filename.
                 image.Dispose();
             }
 

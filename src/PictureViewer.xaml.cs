@@ -229,7 +229,8 @@ namespace WPFExplorer
             
             MainWindow.instance.btnSettings.Visibility = System.Windows.Visibility.Visible;
 
-            mplayer.Stop();
+            // A video's clock belongs to the storyboard, so playback is stopped through it.
+            mpsb.Stop();
 
             // Clearing loop alone would stop the timer thread at its next check. Abort also ends a
             // thread that is in its 40 ms sleep.
@@ -1021,24 +1022,25 @@ namespace WPFExplorer
                 return;
             try
             {
-                FileStream fs = File.OpenRead(fsf.fullname);
                 // Passing false for both validation flags skips decoding the full image, so only
                 // the header and metadata have to be read.
-                System.Drawing.Image img = System.Drawing.Image.FromStream(fs, false, false);
+                using (FileStream fs = File.OpenRead(fsf.fullname))
+                using (System.Drawing.Image img = System.Drawing.Image.FromStream(fs, false, false))
+                {
+                    // Tags 1 and 2 hold the latitude reference and value, tags 3 and 4 the longitude.
+                    // GetPropertyItem throws ArgumentException when a tag is absent, which the catch
+                    // below turns into the no-GPS message.
+                    float lat = gpsToFloat(img.GetPropertyItem(1), img.GetPropertyItem(2));
+                    float longi = gpsToFloat(img.GetPropertyItem(3), img.GetPropertyItem(4));
 
-                // Tags 1 and 2 hold the latitude reference and value, tags 3 and 4 the longitude.
-                // GetPropertyItem throws ArgumentException when a tag is absent, which the catch
-                // below turns into the no-GPS message.
-                float lat = gpsToFloat(img.GetPropertyItem(1), img.GetPropertyItem(2));
-                float longi = gpsToFloat(img.GetPropertyItem(3), img.GetPropertyItem(4));
+                    // ToString follows the current culture, so a decimal comma is replaced by a point.
+                    // Otherwise the map service would read a value like 48,51 as two separate numbers.
+                    string url = "https://www.bing.com/maps/default.aspx"
+                         + "?cp=" + (lat).ToString().Replace(',', '.') + "~" + (longi).ToString().Replace(',', '.')
+                         + "&lvl=18&style=h&sp=point." + lat.ToString().Replace(',', '.') + "_" + longi.ToString().Replace(',', '.') + "_";
 
-                // ToString follows the current culture, so a decimal comma is replaced by a point.
-                // Otherwise the map service would read a value like 48,51 as two separate numbers.
-                string url = "https://www.bing.com/maps/default.aspx"
-                     + "?cp=" + (lat).ToString().Replace(',', '.') + "~" + (longi).ToString().Replace(',', '.')
-                     + "&lvl=18&style=h&sp=point." + lat.ToString().Replace(',', '.') + "_" + longi.ToString().Replace(',', '.') + "_";
-
-                Utils.OpenWebBrowser(url);
+                    Utils.OpenWebBrowser(url);
+                }
             }
             catch (System.ArgumentException ex)
             {

@@ -1,9 +1,8 @@
 // Stand-in for ImrsvExBackground.exe, the helper program that BgProcess starts (see README,
 // "Stand-ins"). It speaks BgProcess's pipe protocol: the handshake line is answered with one line,
 // then each path line is answered with a length line and that many bytes of a PNG of the file's
-// associated icon (Windows' default application icon when it can't be read). BgProcess reads the
-// length through a StreamReader and the bytes straight from the pipe, so each write drains before
-// the next one starts.
+// associated icon (Windows' default application icon when it can't be read). Each write drains
+// before the next one starts.
 using System;
 using System.Drawing;
 using System.Drawing.Imaging;
