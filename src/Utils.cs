@@ -150,11 +150,11 @@ namespace WPFExplorer
                             tmpStream.Write(rawdata, 0, fromTempStream);
                             written += fromTempStream;
                         }
+                        r2stream.Close();
+                        r2stream.Dispose();
                         // An empty or cut-off picture is not saved, so the old one stays and the
                         // next call tries again.
                         if (written == 0 || written < r2.ContentLength) throw new IOException("Incomplete picture.");
-                        r2stream.Close();
-                        r2stream.Dispose();
                         FileStream outp = File.Create(wallFile);
                         rawdata = tmpStream.ToArray();
                         outp.Write(rawdata, 0, rawdata.Length);
