@@ -15,9 +15,7 @@ using System.Threading;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using System.Windows.Shell;
-using ShellViewNative;
 using WPFExplorer;
-using ImmersiveExplorer;
 
 namespace WPFExplorer
 {
