@@ -89,7 +89,7 @@ namespace WPFExplorer
             // The helper answers the handshake with one line; reading it here keeps it out of the
             // first thumbnail reply.
             sr = new StreamReader(serverIn);
-            string line=sr.ReadLine();
+            sr.ReadLine();
         }
         public void Stop()
         {

@@ -153,7 +153,6 @@ namespace WPFExplorer
             tb.Margin = new Thickness(10);
             Button btnEditLocationOpen=new Button();
             btnEditLocationOpen.Style=Application.Current.FindResource("metrogray") as Style;
-            TextBlock tbEditLocationOpen = new TextBlock();
             btnEditLocationOpen.Content = UI.getText("OPEN");
             btnEditLocationOpen.Width = 100;
             btnEditLocationOpen.Height = 40;

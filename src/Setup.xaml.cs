@@ -292,7 +292,7 @@ namespace WPFExplorer
 
             if(cbPinToTaskbar.IsChecked == true)
             {
-                bool result = TaskbarHelper.TaskbarPinning.pinToTaskbar(SetupUtils.StartShortcut);
+                TaskbarHelper.TaskbarPinning.pinToTaskbar(SetupUtils.StartShortcut);
             }
 
             if (cbPinCommonFoldersToTaskbar.IsChecked == true)
