@@ -49,7 +49,7 @@ namespace WPFExplorer
                 }
                 reader.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return false;
             }
@@ -121,7 +121,7 @@ namespace WPFExplorer
                 )
                 );
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -177,7 +177,7 @@ namespace WPFExplorer
                 MetroMessageBox mmb = new MetroMessageBox((MainWindow)window);
                 mmb.show("Download completed", "The language pack has been downloaded successfully.\r\nPlease restart ImmersiveExplorer.", null);
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 if (fs != null) fs.Close();
                 if (resp != null) resp.Close();

@@ -192,7 +192,7 @@ namespace WPFExplorer
                     imgBrush1.ImageSource = ImageCacheManager.GetImageFromPath(fsf.fullname, ImageCacheManager.ImageSize.Full, out s);
                 ensureNextPictureIsCached();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //this exception is expected (this can happen if you are still browsing the folder, or if the animation does not has enough time to complete)
                 //in this case we just do nothing to prevent the UI from crash
@@ -473,7 +473,7 @@ namespace WPFExplorer
                 last = DateTime.Now;
                 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 //this exceptionis expected  (this can happen if you are still browsing the folder, or if the animation does not has enough time to complete)
                 //in this case we just do nothing to prevent the UI from crash
@@ -1006,7 +1006,7 @@ namespace WPFExplorer
                 double prct = p.X / slider.ActualWidth;
                 sb.Seek(new TimeSpan(0, 0, 0, 0, (int)(prct * mplayer.NaturalDuration.TimeSpan.TotalMilliseconds)));
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
         }
         
@@ -1040,7 +1040,7 @@ namespace WPFExplorer
                     Utils.OpenWebBrowser(url);
                 }
             }
-            catch (System.ArgumentException ex)
+            catch (System.ArgumentException)
             {
                 System.Windows.MessageBox.Show(UI.getText("NOGPSDATA"), "", MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }

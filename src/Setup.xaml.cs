@@ -103,7 +103,7 @@ namespace WPFExplorer
                     TaskbarHelper.TaskbarPinning.SendReport(0);
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
             }
 
@@ -229,7 +229,7 @@ namespace WPFExplorer
             {
                 SetupUtils.checkProcesses();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
 
