@@ -408,7 +408,7 @@ namespace WPFExplorer
                             // the true size.
                             if (rheight > 4096 && rheight > rwidth)
                             {
-                                maxdim = (int)Math.Ceiling((double)rwidth / (double)rheight * (double)4096);
+                                maxdim = (int)Math.Ceiling((double)rwidth / rheight * 4096);
                                 saveResolution = false;
                             }
 

@@ -35,19 +35,19 @@ namespace WPFExplorer
                 newwidth = image.Width > maxedge ? maxedge : image.Width;
                 // The shorter edge is truncated, but kept at least 1 pixel, which Bitmap needs. For
                 // example, 4000x3000 gives 1024x768, and 3000x1 gives 1024x1.
-                newheight = Math.Max(1, (int)((double)image.Height / (double)image.Width * newwidth));
+                newheight = Math.Max(1, (int)((double)image.Height / image.Width * newwidth));
             }
             else
             {
                 newheight = image.Height > maxedge ? maxedge : image.Height;
-                newwidth = Math.Max(1, (int)((double)image.Width / (double)image.Height * newheight));
+                newwidth = Math.Max(1, (int)((double)image.Width / image.Height * newheight));
             }
 
             //crazy stuff http://stackoverflow.com/questions/87753/resizing-an-image-without-losing-any-quality
             System.Drawing.Bitmap newImage = null;
             try
             {
-                newImage = new System.Drawing.Bitmap(newwidth, newheight); ;
+                newImage = new System.Drawing.Bitmap(newwidth, newheight);
                 using (System.Drawing.Graphics graphics = System.Drawing.Graphics.FromImage(newImage))
                 {
                     graphics.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;

@@ -397,7 +397,7 @@ namespace WPFExplorer
                         // redrawn at the true ratio, keeping its width. For example, true
                         // 4000x3000 (1.333) and thumbnail 160x160 gives a 160x120 bitmap.
                         double factor = s.Width / s.Height;
-                        double othrFactor = ((double)img.PixelWidth) / ((double)img.PixelHeight);
+                        double othrFactor = (double)img.PixelWidth / img.PixelHeight;
 
                         bool deformation = Math.Abs(factor - othrFactor) > 0.03;
 
@@ -1056,7 +1056,7 @@ namespace WPFExplorer
         {
             uint d0 = BitConverter.ToUInt32(pVal.Value, 0);
             uint d1 = BitConverter.ToUInt32(pVal.Value, 4);
-            float val = (float)(d0 / (float)d1);
+            float val = d0 / (float)d1;
 
             uint m0 = BitConverter.ToUInt32(pVal.Value, 8);
             uint m1 = BitConverter.ToUInt32(pVal.Value, 12);

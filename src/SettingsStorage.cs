@@ -52,7 +52,7 @@ namespace WPFExplorer
             entries = new Dictionary<string, string>();
             try
             {
-                FileStream file = File.Open(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read); ;
+                FileStream file = File.Open(path, FileMode.OpenOrCreate, FileAccess.Read, FileShare.Read);
                 StreamReader reader = new StreamReader(file);
                 while (true)
                 {

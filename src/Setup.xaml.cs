@@ -112,7 +112,7 @@ namespace WPFExplorer
         void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             MessageBox.Show("Unhandled Exception :\r\n\r\n" + e.Exception.Message);
-            VersionCheck.SendReport(("Setup\r\n" + e.Exception.ToString()));
+            VersionCheck.SendReport("Setup\r\n" + e.Exception.ToString());
             Process.GetCurrentProcess().Kill();
         }
 
