@@ -219,9 +219,9 @@ namespace WPFExplorer
             posX = 0.15;
             posY = 0.15;
 
-            Storyboard sbOpen = img1.Resources["animClose"] as Storyboard;
-            sbOpen.Completed += sbClose_Completed;
-            sbOpen.Begin();
+            Storyboard sbClose = img1.Resources["animClose"] as Storyboard;
+            sbClose.Completed += sbClose_Completed;
+            sbClose.Begin();
             
             MainWindow.instance.mainScreen.Visibility = System.Windows.Visibility.Visible;
             

@@ -33,13 +33,13 @@ namespace WPFExplorer
             tb.FontSize = 24;
             tb.FontFamily = new System.Windows.Media.FontFamily("Segoe UI Semilight");
             tb.Margin = new Thickness(10);
-            Button btnEditLocationOpen = new Button();
-            btnEditLocationOpen.Style = Application.Current.FindResource("metrogray") as Style;
-            btnEditLocationOpen.Content = UI.getText("CLOSE");
-            btnEditLocationOpen.Width = 100;
-            btnEditLocationOpen.Height = 40;
-            btnEditLocationOpen.Margin = new Thickness(10);
-            btnEditLocationOpen.HorizontalAlignment = HorizontalAlignment.Right;
+            Button btnClose = new Button();
+            btnClose.Style = Application.Current.FindResource("metrogray") as Style;
+            btnClose.Content = UI.getText("CLOSE");
+            btnClose.Width = 100;
+            btnClose.Height = 40;
+            btnClose.Margin = new Thickness(10);
+            btnClose.HorizontalAlignment = HorizontalAlignment.Right;
 
             RadioButton rbOpacityLow = new RadioButton();
             rbOpacityLow.GroupName = "opacity";
@@ -81,7 +81,7 @@ namespace WPFExplorer
             else if (w.MiddleOpacity == 110)
                 rbOpacityVeryHigh.IsChecked = true;
 
-            btnEditLocationOpen.Click += (sender, e) =>
+            btnClose.Click += (sender, e) =>
             {
                 popup.close();
             };
@@ -93,7 +93,7 @@ namespace WPFExplorer
             popup.sp.Children.Add(rbOpacityMedium);
             popup.sp.Children.Add(rbOpacityHigh);
             popup.sp.Children.Add(rbOpacityVeryHigh);
-            popup.sp.Children.Add(btnEditLocationOpen);
+            popup.sp.Children.Add(btnClose);
             popup.show(w.btnPersonalize,false);
 
         }

@@ -210,11 +210,11 @@ namespace WPFExplorer
         {
             btnAgree.IsEnabled = false;
             Storyboard sb = spAgreement.Resources["sbAgreementOut"] as Storyboard;
-            sb.Completed += new EventHandler(sb2_Completed);
+            sb.Completed += new EventHandler(sbAgreementOut_Completed);
             sb.Begin();
         }
 
-        void sb2_Completed(object sender, EventArgs e)
+        void sbAgreementOut_Completed(object sender, EventArgs e)
         {
             spAgreement.Visibility = Visibility.Collapsed;
             spSetupOptions.Visibility = Visibility.Visible;
