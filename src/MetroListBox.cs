@@ -208,19 +208,19 @@ namespace WPFExplorer
                 List<MetroWrapPanel.Group> groups = panel.groups;
 
                 //groups
-                MetroWrapPanel.Group lastGroup = null;
+                MetroWrapPanel.Group currentGroup = null;
                 MetroWrapPanel.Group nextGroup = null;
-                MetroWrapPanel.Group topGroup = null;
+                MetroWrapPanel.Group previousGroup = null;
 
                 //get the metrogroup we are currently in.
                 int gindex = 0;
                 foreach (MetroWrapPanel.Group group in groups)
                 {
                     // The bounds include startIndex, so a selected group header counts as part of
-                    // that group. If nothing matches, lastGroup stays null.
+                    // that group. If nothing matches, currentGroup stays null.
                     if (cIndex >= group.startIndex && cIndex <= group.startIndex + group.itemsCount)
                     {
-                        lastGroup = group;
+                        currentGroup = group;
                         break;
                     }
                     gindex++;
@@ -266,32 +266,32 @@ namespace WPFExplorer
                         gindex++;
                         if (gindex < groups.Count) nextGroup = groups[gindex];
                         gindex -= 2;
-                        if (gindex >= 0) topGroup = groups[gindex];
+                        if (gindex >= 0) previousGroup = groups[gindex];
 
 
                         //solve for x,y
-                        int rX = cIndex - (lastGroup.startIndex + 1);
+                        int rX = cIndex - (currentGroup.startIndex + 1);
 
                         //parse x,y
                         int x = rX / itemsPerCol;
                         int y = rX % itemsPerCol;
                         
-                        //max row count for this group
-                        int maxRows = (int)Math.Ceiling((double)lastGroup.itemsCount / itemsPerCol);
+                        //column count for this group
+                        int columns = (int)Math.Ceiling((double)currentGroup.itemsCount / itemsPerCol);
 
                         //process movement
                         if (direction == Direction.Right)
                         {
-                            if (x >= maxRows-1)
+                            if (x >= columns-1)
                             {
                                 if (nextGroup == null) return;
 
-                                lastGroup = nextGroup;
+                                currentGroup = nextGroup;
                                 x = 0;
-                                maxRows = (int)Math.Ceiling((double)lastGroup.itemsCount / itemsPerCol);
+                                columns = (int)Math.Ceiling((double)currentGroup.itemsCount / itemsPerCol);
                                 // If the next group has a single column, the row is clamped so it
                                 // does not point past the last item of that group.
-                                if (maxRows == 1) y = Math.Min(y, (lastGroup.itemsCount-1) % itemsPerCol);
+                                if (columns == 1) y = Math.Min(y, (currentGroup.itemsCount-1) % itemsPerCol);
                             }
                             else { x++; }
                         }
@@ -299,12 +299,12 @@ namespace WPFExplorer
                         {
                             if (x == 0)
                             {
-                                if (topGroup == null) return;
+                                if (previousGroup == null) return;
 
-                                lastGroup = topGroup;
-                                maxRows = (int)Math.Ceiling((double)lastGroup.itemsCount / itemsPerCol);
-                                x = maxRows - 1;
-                                y = Math.Min(y, (lastGroup.itemsCount - 1) % itemsPerCol);
+                                currentGroup = previousGroup;
+                                columns = (int)Math.Ceiling((double)currentGroup.itemsCount / itemsPerCol);
+                                x = columns - 1;
+                                y = Math.Min(y, (currentGroup.itemsCount - 1) % itemsPerCol);
                             }
                             else { x--; }
                         }
@@ -315,11 +315,11 @@ namespace WPFExplorer
                         //validate and trim
                         if (newIndex < 1)
                             return;
-                        else if (newIndex >= lastGroup.itemsCount)
-                            newIndex = lastGroup.itemsCount;
+                        else if (newIndex >= currentGroup.itemsCount)
+                            newIndex = currentGroup.itemsCount;
 
                         //set new index
-                        cIndex = newIndex + lastGroup.startIndex;
+                        cIndex = newIndex + currentGroup.startIndex;
                     }
                 }
                 //normal shenania
