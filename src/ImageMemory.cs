@@ -148,17 +148,17 @@ namespace WPFExplorer
             }
 
             //next try on load data to reduce bloat in memory
-            int loadedObjectsTreshold = 0;
+            int loadedObjects = 0;
             foreach (KeyValuePair<String, ImageObject> pair in cache)
             {
                 if (pair.Value.fullsize != null || pair.Value.mediumsize != null)
                 {
-                    loadedObjectsTreshold++;
+                    loadedObjects++;
                 }
             }
 
             //load to low treshold?
-            while (loadedObjectsTreshold > 4)
+            while (loadedObjects > 4)
             {
                 //find oldest:
                 ImageObject rem = null;
@@ -180,7 +180,7 @@ namespace WPFExplorer
                 rem.mediumsize = null;
 
                 //count down
-                loadedObjectsTreshold--;
+                loadedObjects--;
             }
         }
 
