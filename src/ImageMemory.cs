@@ -244,7 +244,7 @@ namespace WPFExplorer
                     {
                         ShellObject ss = null;
 
-                        if (!FSFile.extIsVideo(Path.GetExtension(path)))
+                        if (!video)
                         {
                             //try an alternate way first, very slow :/
                             FileStream stream = null;

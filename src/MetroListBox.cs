@@ -177,7 +177,7 @@ namespace WPFExplorer
                 {
                     absOffset = group.posXstart + newPosition;
                 } else if (newIndex > endingCut) {
-                    absOffset = group.posXstart + newPosition - ((int)this.ActualWidth - IW);
+                    absOffset = group.posXstart + newPosition - (PW - IW);
                 } else {
                     return;
                 }

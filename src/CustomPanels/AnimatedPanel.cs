@@ -142,7 +142,7 @@ namespace WPFExplorer.CustomPanels
                 // Only children not yet fully opaque fade. A child already at 1 is left alone, and
                 // the last frame sets RATIO to 1.
                 if (child.Opacity != 1.0d) child.Opacity = RATIO;
-                child.Arrange(new Rect(x, y, w, h));
+                child.Arrange(location);
                 currentPositions[child] = location;
             }
             lastUpdate = now;
