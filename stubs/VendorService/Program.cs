@@ -1,6 +1,6 @@
 // Stand-in for the program maker's web service (see README, "Stand-ins"). It listens on a loopback
 // port and answers the requests of LanguageUtils, VersionCheck and Setup as an HTTP proxy receives
-// them, so pointing the program's proxy setting at it makes those jobs work: the language list,
+// them, so pointing the program's proxy setting at it serves the language list,
 // language check and pack download from a folder of .lang files, the update check, and error
 // reports, each kept in a file. HTTPS (the picture of the day, maps) is not served.
 // Start: VendorService.exe [port=8080] [langs=<folder of .lang files>] [latest=<version>] [reports=<folder>]
